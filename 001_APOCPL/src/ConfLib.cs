@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml;
+using CommonUIObject;
 
 namespace APO_CPL
 {
@@ -175,15 +176,15 @@ namespace APO_CPL
         public static pChangeSelectDevice ChangeSelectDevice = null;
 
         // Global Common Variable
-        public static Object DialogWelcomeMsg = new Object();
-        public static Object DialogAppSetting = new Object();
-        public static Object DialogWindow = new Object();
-        public static Object StatusPanel = new Object();
-        public static Object PeakMeterPanel = new Object();
-        public static Object ProfilePanel = new Object();
-        public static Object DialogMessageBox = new Object();
-        public static Object MainWindow = new Object();
-        public static Object CurrentSelectedPage = new Object();
+        public static ISkinUIElement DialogWelcomeMsg = null;
+        public static ISkinUIElement DialogAppSetting = null;
+        public static ISkinUIElement DialogWindow = null;
+        public static ISkinUIElement StatusPanel = null;
+        public static ISkinUIElement PeakMeterPanel = null;
+        public static ISkinUIElement ProfilePanel = null;
+        public static ISkinUIElement DialogMessageBox = null;
+        public static ISkinUIElement MainWindow = null;
+        public static Object CurrentSelectedPage = null;
         public static DispatcherOperation ReloadSkinOperation;
         public static DispatcherOperation ReloadUIOperation;
 
@@ -288,7 +289,7 @@ namespace APO_CPL
         //
         // 2. In SetProperty Function : Control will Transfer to Service Driver
         //
-        public static int SetPropertyValue(DEVICEINFO DevInfo, String PropertyName, Object Value, Object[] ExtraData)
+        public static int SetPropertyValue(DEVICEINFO DevInfo, String PropertyName, Object Value, Object[] ExtraData = null)
         {
             Int32 rvalue = 0;
 

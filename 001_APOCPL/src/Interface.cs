@@ -29,7 +29,8 @@ namespace APO_CPL
 	{
 	  MsgWarning,
 	  MsgError,
-	  MsgConfirmed
+	  MsgConfirmed,
+	  DoNotContinue
 	};
                             
     //
@@ -216,5 +217,94 @@ namespace APO_CPL
 	{
 		public UInt16	BitDepth;
 		public UInt32	SampleRate;
+	}
+
+	//
+	// One audio endpoint as the device list reports it
+	//
+	public struct DEVICEINFO
+	{
+		public string		DeviceId;		// lower-case instance path, e.g. usb\vid_0d8c&pid_0102&mi_00\...
+		public EDataFlow	DataFlow;
+		public FormFactor	JackType;
+		public int			id;
+		public DEVICESTATE	DeviceState;
+		public string		ExtraInfo;		// null when the device has one endpoint of this jack type
+		public string		FriendlyName;
+	}
+
+	//
+	// The configuration library's own copy of a device
+	//
+	[ StructLayout( LayoutKind.Sequential, CharSet = CharSet.Unicode ) ]
+	public struct ACLDEVICEINFO
+	{
+		public string		DeviceId;
+		public EDataFlow	DataFlow;
+		public FormFactor	JackType;
+		public int			id;
+		public DEVICESTATE	DeviceState;
+		public string		ExtraInfo;
+
+		public ACLDEVICEINFO(DEVICEINFO DevInfo)
+		{
+			DeviceId = DevInfo.DeviceId;
+			DataFlow = DevInfo.DataFlow;
+			JackType = DevInfo.JackType;
+			id = DevInfo.id;
+			DeviceState = DevInfo.DeviceState;
+			ExtraInfo = DevInfo.ExtraInfo;
+		}
+	}
+
+	public interface IConfigLibrary
+	{
+		int GetDeviceList(ref System.Collections.ArrayList DevInfoList);
+		int GetValue(ref ConfLibProperty Property);
+		int SetValue(ConfLibProperty Property);
+		void RegisterCallbackFunction(pRegCallbackRoutine Callback, IntPtr hWnd);
+		void PlayTestSound(string WaveFileName, uint ChannelMask, DEVICEINFO DevInfo);
+		void StopTestSound();
+		void CloseTestSound();
+	}
+
+	//
+	// Feature bits of m_FeatureSupportDSP0 used by the effect pages, beside FeatureSupportDSP0
+	//
+	public enum EAPOEnable_DSP0 : uint
+	{
+		Enable_Channel_COPY_LFX = 0x00400000
+	}
+
+	public enum EPropertySetIndex
+	{
+		DevChannelNumControl,
+		Enable_Channel_COPY_LFX,
+		Enable_SMART_VOLUME_GFX,
+		EXControl
+	}
+
+	//
+	// Component type that GetUIValue's first argument carries
+	//
+	public enum EControlType
+	{
+		Channel = 0x8,		// CB_COMPONENTTYPE_PLAYWAVE_COMPLETE: a test sound has ended
+		EXControl = 0xA
+	}
+
+	//
+	// Speaker positions, as bits of a channel mask
+	//
+	public enum EChannel : uint
+	{
+		FrontLeft = 0x1,
+		FrontRight = 0x2,
+		Center = 0x4,
+		LFE = 0x8,
+		BackLeft = 0x10,
+		BackRight = 0x20,
+		SideLeft = 0x200,
+		SideRight = 0x400
 	}
 }

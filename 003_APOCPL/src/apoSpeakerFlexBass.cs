@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using Microsoft.Win32;
-using ConfLibrary;
+using ConfLibary;
 using CommonUIObject;
 
 namespace APO_CPL

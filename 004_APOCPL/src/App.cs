@@ -44,15 +44,15 @@ namespace APO_CPL
         private Dictionary<String, String> m_AppSettingProperty = new Dictionary<string, string>();
         private FormFactor[] m_RenderDeviceOrder = {
             FormFactor.Speakers,
-            FormFactor.Headphones,
+            FormFactor.Headphone,
             FormFactor.SPDIF,
-            FormFactor.DigitalAudioDisplayDevice
+            FormFactor.HDMI
         };
         private FormFactor[] m_CaptureDeviceOrder = {
-            FormFactor.Microphone,
-            FormFactor.LineLevel,
+            FormFactor.Mic,
+            FormFactor.Line,
             FormFactor.SPDIF,
-            FormFactor.HandsetMic
+            FormFactor.StereoMix
         };
 
         private bool m_FirstLoadProfile = true;
@@ -483,7 +483,7 @@ namespace APO_CPL
                 for (int i = 0; i < GlobalClass.EndpointList.Count; i++)
                 {
                     IEndpointInterface tmpEndpointInterface = (IEndpointInterface)GlobalClass.EndpointList[i];
-                    if ((tmpEndpointInterface.DevInfo.DeviceState == DEVICESTATE.ACTIVE) &&
+                    if ((tmpEndpointInterface.DevInfo.DeviceState == DEVICESTATE.Active) &&
                         tmpEndpointInterface.m_APOEffects.Count > 0)
                     {
                         PageInterface = (IAPOInterface)(tmpEndpointInterface.m_APOEffects[0]);
@@ -935,15 +935,15 @@ namespace APO_CPL
                     {
                         GlobalClass.CurrentSpdifOutDevInfo = tmpdi;
                     }
-                    if (tmpdi.JackType == FormFactor.Headphones)
+                    if (tmpdi.JackType == FormFactor.Headphone)
                     {
                         GlobalClass.CurrentHeadPhoneDevInfo = tmpdi;
                     }
-                    if (tmpdi.JackType == FormFactor.Microphone)
+                    if (tmpdi.JackType == FormFactor.Mic)
                     {
                         GlobalClass.CurrentMicInDevInfo = tmpdi;
                     }
-                    if (tmpdi.JackType == FormFactor.LineLevel && tmpdi.DataFlow == EDataFlow.eCapture)
+                    if (tmpdi.JackType == FormFactor.Line && tmpdi.DataFlow == EDataFlow.eCapture)
                     {
                         GlobalClass.CurrentLinInDevInfo = tmpdi;
                     }
@@ -1253,7 +1253,7 @@ namespace APO_CPL
                 PJackPopupMenuContent.Children.Add(PopupMenuContentExpander);
                 // An endpoint that is not active keeps its button but disables it, so its effects
                 // cannot be opened.
-                if (EndpointInterface.DevInfo.DeviceState != DEVICESTATE.ACTIVE)
+                if (EndpointInterface.DevInfo.DeviceState != DEVICESTATE.Active)
                 { //Modify for not display apo when adaptor disable
                     EndpointInterface.m_JackButton.IsEnabled = false;
                 }

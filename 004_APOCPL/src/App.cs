@@ -1886,7 +1886,7 @@ namespace APO_CPL
                     {
                         for (int j = 0; j < TmpFile.Length; j++)
                         {
-                            filepath = Directory.GetCurrentDirectory() + "\\" + GlobalClass.ProfileBasePath + "\\default\\" + TmpFile[j].Name;
+                            filepath = Directory.GetCurrentDirectory() + "\\" + GlobalClass.ProfileBasePath + "\\" + Subfolder[i].Name + "\\" + TmpFile[j].Name;
                             StreamReader sr = File.OpenText(filepath);
                             String str = sr.ReadToEnd();
                             sr.Close();

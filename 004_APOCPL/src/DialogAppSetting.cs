@@ -81,13 +81,13 @@ namespace APO_CPL
 
             ((Window)m_UI).Hide();
             main.ShowSystemTray(m_SystemTray.IsChecked == true);
-            main.m_UI.Opacity = m_UITransparent.Value;
             if (device != null && !device.Equals(GlobalClass.CurrentDeviceId))
             {
                 GlobalClass.CurrentDeviceId = device;
                 GlobalClass.ChangeSelectDevice();
                 GlobalClass.UIReload();
             }
+            main.m_UI.Opacity = m_UITransparent.Value;
             if (!skin.Equals(GlobalClass.SkinName))
             {
                 GlobalClass.PreviousSkinName = GlobalClass.SkinName;

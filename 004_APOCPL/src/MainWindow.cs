@@ -77,6 +77,9 @@ namespace APO_CPL
             m_JackPopupMenuContent = (Grid)m_UI.FindName("PJackPopupMenuContent");
             m_ProfilePanelHost = (Border)m_UI.FindName("ProfilePanelHost");
 
+            // The skin's window has no frame: it moves by its background and BtnClose hides it.
+            m_UI.MouseLeftButtonDown += delegate { ((Window)m_UI).DragMove(); };
+            ((Button)m_UI.FindName("BtnClose")).Click += delegate { ((Window)m_UI).Hide(); };
             m_PanelSwitchButton.Click += PanelSwitchButton_Click;
             ((Button)m_UI.FindName("BtnLaunch")).Click += delegate { m_LaunchMenu.IsOpen = true; };
             ((Button)m_UI.FindName("MenuAppSetting")).Click += MenuAppSetting_Click;

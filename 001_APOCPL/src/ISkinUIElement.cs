@@ -20,25 +20,20 @@ namespace CommonUIObject
         public class ProfilePropertySet
         {
             public string Name;
-            public string Value;
             public Type ValueType;
             public Object DefaultValue;
-            public string UIName;
-            public Type UIType;
 
             public ProfilePropertySet(string Name, string Value, Type ValueType, Object DefaultValue)
-                : this(Name, Value, ValueType, DefaultValue, "", null)
-            {
-            }
-
-            public ProfilePropertySet(string Name, string Value, Type ValueType, Object DefaultValue, string UIName, Type UIType)
             {
                 this.Name = Name;
-                this.Value = Value;
                 this.ValueType = ValueType;
                 this.DefaultValue = DefaultValue;
-                this.UIName = UIName;
-                this.UIType = UIType;
+            }
+
+            // Nothing reads the UI name and type, so they are not kept.
+            public ProfilePropertySet(string Name, string Value, Type ValueType, Object DefaultValue, string UIName, Type UIType)
+                : this(Name, Value, ValueType, DefaultValue)
+            {
             }
         }
 

@@ -337,7 +337,7 @@ namespace APO_CPL
             }
             GlobalClass.LanguageBasePath = "lang";
             // A blank MultiLanguage setting means en-US, while a missing key means the OS culture.
-            // Any language without a folder falls back to en-US.
+            // Any language without a folder directly under lang falls back to en-US.
             if (m_AppSettingProperty.ContainsKey("MultiLanguage"))
             {
                 if (!m_AppSettingProperty["MultiLanguage"].Trim().Equals(""))
@@ -355,7 +355,8 @@ namespace APO_CPL
             }
             GlobalClass.LanguagePath = GlobalClass.LanguageBasePath + "\\" + GlobalClass.Language + "\\";
             DirIsExit = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.LanguagePath);
-            if (!DirIsExit.Exists)
+            if (!DirIsExit.Exists ||
+                !DirIsExit.Parent.FullName.Equals(new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.LanguageBasePath).FullName))
             {
                 GlobalClass.Language = "en-US";
                 GlobalClass.LanguagePath = GlobalClass.LanguageBasePath + "\\" + GlobalClass.Language + "\\";
@@ -511,7 +512,7 @@ namespace APO_CPL
                         for (int j = 0; j < tmpEndpointInterface.m_APOEffects.Count; j++)
                         {
                             // If no page matches, PageInterface is left as the last page checked,
-                            // and that page is the one made visible below.
+                            // and that page becomes the selected one made visible below.
                             PageInterface = (IAPOInterface)(tmpEndpointInterface.m_APOEffects[j]);
 
                             if (PageInterface.EndpointObject.DevInfo.DeviceId.Equals(((IAPOInterface)GlobalClass.CurrentSelectedPage).EndpointObject.DevInfo.DeviceId) &&
@@ -526,6 +527,7 @@ namespace APO_CPL
                         }
                     }
                 }
+                GlobalClass.CurrentSelectedPage = PageInterface;
             }
             if (PageInterface != null)
             {
@@ -792,16 +794,21 @@ namespace APO_CPL
                 return;
             }
 
-            // Every child of the first AppSetting element must carry UIName and Value. A repeated
-            // UIName throws from Add, and nothing here catches it.
+            // Every element under the first AppSetting element must carry UIName and Value. A
+            // repeated UIName keeps the last value; a file without AppSetting gives the defaults.
+            if (AppSetingRoot.Count == 0)
+            {
+                return;
+            }
             for (int i = 0; i < AppSetingRoot[0].ChildNodes.Count; i++)
             {
+                if (AppSetingRoot[0].ChildNodes[i].NodeType != XmlNodeType.Element)
+                {
+                    continue;
+                }
                 String ValueFromXml = AppSetingRoot[0].ChildNodes[i].Attributes.GetNamedItem("Value").Value;
                 String XmlName = AppSetingRoot[0].ChildNodes[i].Attributes.GetNamedItem("UIName").Value;
-                m_AppSettingProperty.Add(
-                    AppSetingRoot[0].ChildNodes[i].Attributes.GetNamedItem("UIName").Value,
-                    AppSetingRoot[0].ChildNodes[i].Attributes.GetNamedItem("Value").Value
-                );
+                m_AppSettingProperty[XmlName] = ValueFromXml;
             }
         }
 
@@ -1097,7 +1104,7 @@ namespace APO_CPL
 
 
             FileSkin = DirSkin.GetFiles("Res_Shared.xaml");
-            if (FileSkin == null)
+            if (FileSkin == null || FileSkin.Length == 0)
             {
                 return 2;
             }
@@ -1158,6 +1165,7 @@ namespace APO_CPL
 
 
             JackMenu.Children.Clear();
+            JackMenu.RowDefinitions.Clear();
             FrameContent.Children.Clear();
             PJackPopupMenuContent.Children.Clear();
             int RootButtonCounter = 0;
@@ -1189,6 +1197,9 @@ namespace APO_CPL
                     IAPOInterface APOInterface = (IAPOInterface)EndpointInterface.m_APOEffects[j];
                     if (APOInterface.IsSupported(EndpointInterface.DevInfo))
                     {
+                        // A reused page keeps its title button, so the handler is removed before
+                        // it is added and stays attached once.
+                        APOInterface.m_TitleBtn.Click -= m_MainWindow.JackPopupMenu_Click;
                         APOInterface.m_TitleBtn.Click += m_MainWindow.JackPopupMenu_Click;
                         // A new column is started every JackPopupMenuMaximumRows titles, so the
                         // popup fills column by column. With a maximum of 3 rows, counts 0, 1 and
@@ -1805,7 +1816,7 @@ namespace APO_CPL
             ProfileFile = ProfileDir.GetFiles();
             for (int i = 0; i < Subfolder.Length; i++)
             {
-                TmpDir = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.ProfileBasePath + "\\ " + Subfolder[i].Name);
+                TmpDir = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.ProfileBasePath + "\\" + Subfolder[i].Name);
                 try
                 {
                     TmpFile = TmpDir.GetFiles();
@@ -1813,7 +1824,7 @@ namespace APO_CPL
                     {
                         for (int j = 0; j < TmpFile.Length; j++)
                         {
-                            filepath = Directory.GetCurrentDirectory() + "\\" + GlobalClass.ProfileBasePath + "\\default\\" + TmpFile[j].Name;
+                            filepath = Directory.GetCurrentDirectory() + "\\" + GlobalClass.ProfileBasePath + "\\" + Subfolder[i].Name + "\\" + TmpFile[j].Name;
                             StreamReader sr = File.OpenText(filepath);
                             string str = sr.ReadToEnd();
                             sr.Close();

@@ -387,8 +387,9 @@ namespace APO_CPL
                 m_PlayTestSoundOrder.Add((uint)EChannel.FrontLeft);
             }
             // m_IsStartPlaying makes GetUIValue start the first channel even though both arguments
-            // are null. Without it the call would only refresh the display.
-            m_IsStartPlaying = true;
+            // are null. Without it, or with no channel to play for an unknown channel count, the
+            // call only refreshes the display.
+            m_IsStartPlaying = (m_PlayTestSoundOrder.Count != 0);
             // Passing null, null gives arg1 and arg2 the value 0, because Convert.ToInt32(null)
             // returns 0. The Channel and EXControl checks in GetUIValue therefore match only if
             // one of those enum members is 0.

@@ -306,6 +306,12 @@ namespace APO_CPL
                 PropertyValue.Value = new Object[1];
                 PropertyValue.Value[0] = Value;
             }
+            else
+            {
+                // No value is sent: the service answers that the parameter is invalid, instead of
+                // taking what the last call left in Value.
+                PropertyValue.Value = null;
+            }
             
             // Remember Gobal Parameter for Local Set
             PropertyValue.PropertyName = PropertyName;            

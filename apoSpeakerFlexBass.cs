@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
-using Microsoft.Win32;
-using ConfLibary;
-using CommonUIObject;
 
 namespace APO_CPL
 {
@@ -22,15 +18,15 @@ namespace APO_CPL
 
         public apoSpeakerFlexBass()
         {
-            (this as ISkinUIElement).Name = "SpeakerFlexBass";
-            (this as ISkinUIElement).m_UIFileName = "apoSpeakerFlexBass.xaml";
+            Name = "SpeakerFlexBass";
+            m_UIFileName = "apoSpeakerFlexBass.xaml";
             m_DataFlow = EDataFlow.eRender;
             m_JackType = FormFactor.Line;
-            (this as ISkinUIElement).m_PropertySet = new Dictionary<int, ISkinUIElement.ProfilePropertySet>();
-            (this as ISkinUIElement).m_PropertySet.Add(0, new ISkinUIElement.ProfilePropertySet("Enable_BM_GFX", "", typeof(UInt32), (UInt32)1, "", (Type)null));
-            (this as ISkinUIElement).m_PropertySet.Add(1, new ISkinUIElement.ProfilePropertySet("BM_Slider_Frequency", "", typeof(UInt32), (UInt32)120, "", (Type)null));
-            (this as ISkinUIElement).m_PropertySet.Add(2, new ISkinUIElement.ProfilePropertySet("BM_Slider_BassLevel", "", typeof(UInt32), (UInt32)12, "", (Type)null));
-            (this as ISkinUIElement).m_PropertySet.Add(3, new ISkinUIElement.ProfilePropertySet("BM_LargeSpeaker", "", typeof(UInt32), (UInt32)0, "", (Type)null));
+            m_PropertySet = new Dictionary<int, ProfilePropertySet>();
+            m_PropertySet.Add(0, new ProfilePropertySet("Enable_BM_GFX", "", typeof(UInt32), (UInt32)1, "", null));
+            m_PropertySet.Add(1, new ProfilePropertySet("BM_Slider_Frequency", "", typeof(UInt32), (UInt32)120, "", null));
+            m_PropertySet.Add(2, new ProfilePropertySet("BM_Slider_BassLevel", "", typeof(UInt32), (UInt32)12, "", null));
+            m_PropertySet.Add(3, new ProfilePropertySet("BM_LargeSpeaker", "", typeof(UInt32), (UInt32)0, "", null));
 
             // Pairs the enable property with the status name it reports under.
             EnablePropertyName = new string[1, 2]
@@ -41,9 +37,8 @@ namespace APO_CPL
 
         public override bool IsSupported(DEVICEINFO DevInfo)
         {
-            // The page is offered only when feature bit 8 is set in the DSP0 support flags.
-            UInt32 m_AEFeature = 8u;
-            if ((EndpointObject.m_FeatureSupportDSP0 & m_AEFeature) == m_AEFeature)
+            // The page is offered only when the FLEXBASS bit is set in the DSP0 support flags.
+            if ((EndpointObject.m_FeatureSupportDSP0 & (uint)FeatureSupportDSP0.FLEXBASS) == (uint)FeatureSupportDSP0.FLEXBASS)
             {
                 return true;
             }
@@ -84,25 +79,25 @@ namespace APO_CPL
             m_BassLevel.ValueChanged += BassLevel_ValueChanged;
 
             m_FrontLR.SelectionChanged -= LargeSpeaker_SelectionChangedEventHandler;
-            // Index 1 means large when either front bit in mask 3 is set.
-            m_FrontLR.SelectedIndex = ((m_LargeChannelMask & 3u) == 0) ? 0 : 1;
+            // Index 1 means large when either front bit is set.
+            m_FrontLR.SelectedIndex = ((m_LargeChannelMask & (uint)(EChannel.FrontLeft | EChannel.FrontRight)) == 0) ? 0 : 1;
             m_FrontLR.SelectionChanged += LargeSpeaker_SelectionChangedEventHandler;
 
             m_BackLR.Visibility = (wChannelConfigCount >= 4) ? Visibility.Visible : Visibility.Hidden;
             m_BackLR.SelectionChanged -= LargeSpeaker_SelectionChangedEventHandler;
-            m_BackLR.SelectedIndex = ((m_LargeChannelMask & 48u) == 0) ? 0 : 1;
+            m_BackLR.SelectedIndex = ((m_LargeChannelMask & (uint)(EChannel.BackLeft | EChannel.BackRight)) == 0) ? 0 : 1;
             m_BackLR.SelectionChanged += LargeSpeaker_SelectionChangedEventHandler;
 
             m_SideLR.Visibility = (wChannelConfigCount >= 8) ? Visibility.Visible : Visibility.Hidden;
             m_SideLR.SelectionChanged -= LargeSpeaker_SelectionChangedEventHandler;
-            // Selection index 1 means large when either side-pair bit in mask 1536 (bits 9 and 10)
-            // is set; index 0 only when both are clear.
-            m_SideLR.SelectedIndex = ((m_LargeChannelMask & 1536u) == 0) ? 0 : 1;
+            // Selection index 1 means large when either side-pair bit is set; index 0 only when
+            // both are clear.
+            m_SideLR.SelectedIndex = ((m_LargeChannelMask & (uint)(EChannel.SideLeft | EChannel.SideRight)) == 0) ? 0 : 1;
             m_SideLR.SelectionChanged += LargeSpeaker_SelectionChangedEventHandler;
 
             m_Center.Visibility = (wChannelConfigCount >= 6) ? Visibility.Visible : Visibility.Hidden;
             m_Center.SelectionChanged -= LargeSpeaker_SelectionChangedEventHandler;
-            m_Center.SelectedIndex = ((m_LargeChannelMask & 4u) == 0) ? 0 : 1;
+            m_Center.SelectedIndex = ((m_LargeChannelMask & (uint)EChannel.Center) == 0) ? 0 : 1;
             m_Center.SelectionChanged += LargeSpeaker_SelectionChangedEventHandler;
         }
 
@@ -156,7 +151,7 @@ namespace APO_CPL
             ComboBox sendBox = (ComboBox)sender;
             // A selection can be cleared, leaving SelectedItem null; the mask is then left
             // unchanged and nothing is written.
-            ComboBoxItem selectedItem = (ComboBoxItem)(sendBox).SelectedItem;
+            ComboBoxItem selectedItem = (ComboBoxItem)sendBox.SelectedItem;
             if (selectedItem != null)
             {
                 // Each combo box Tag is applied as an AND mask to clear that pair's bits, then the
@@ -170,13 +165,13 @@ namespace APO_CPL
 
         public override Int32 EventHandlerMapping()
         {
-            m_CutFrequency = (((ISkinUIElement)this).m_UI.FindName("CutFrequency") as Slider);
-            m_BassLevel = (((ISkinUIElement)this).m_UI.FindName("BassLevel") as Slider);
-            m_FrontLR = (((ISkinUIElement)this).m_UI.FindName("FrontLR") as ComboBox);
-            m_BackLR = (((ISkinUIElement)this).m_UI.FindName("BackLR") as ComboBox);
-            m_SideLR = (((ISkinUIElement)this).m_UI.FindName("SideLR") as ComboBox);
-            m_Center = (((ISkinUIElement)this).m_UI.FindName("Center") as ComboBox);
-            m_BtnEnableFlexBass = (this as ISkinUIElement).m_UI.FindName("BtnEnableFlexBass") as CheckBox;
+            m_CutFrequency = m_UI.FindName("CutFrequency") as Slider;
+            m_BassLevel = m_UI.FindName("BassLevel") as Slider;
+            m_FrontLR = m_UI.FindName("FrontLR") as ComboBox;
+            m_BackLR = m_UI.FindName("BackLR") as ComboBox;
+            m_SideLR = m_UI.FindName("SideLR") as ComboBox;
+            m_Center = m_UI.FindName("Center") as ComboBox;
+            m_BtnEnableFlexBass = m_UI.FindName("BtnEnableFlexBass") as CheckBox;
 
             // The combo boxes are not wired here; GetUIValue attaches their handlers when it fills
             // them.

@@ -190,7 +190,7 @@ namespace APO_CPL
                             // LoadAppSetting then finds no file and falls back to the defaults.
                             m_IsQuit = true;
                             m_IsClearProfile = true;
-                            String strProfilePath = (String)Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift";
+                            String strProfilePath = Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift";
                             DirectoryInfo di = new DirectoryInfo(strProfilePath);
                             if (di.Exists == true)
                             {
@@ -309,8 +309,7 @@ namespace APO_CPL
                 if (!m_AppSettingProperty["Skin"].Trim().Equals(""))
                 {
                     GlobalClass.SkinName = m_AppSettingProperty["Skin"];
-                    bool existYesOrNo = SkinFolderExistYesOrNot(GlobalClass.SkinName);
-                    if (existYesOrNo == false)
+                    if (SkinFolderExistYesOrNot(GlobalClass.SkinName) == false)
                     {
                         GlobalClass.PreviousSkinName = GlobalClass.SkinName;
                         GlobalClass.SkinName = "FaceLift";
@@ -382,7 +381,7 @@ namespace APO_CPL
             bool ShowWindowLater = false;
             if (m_AppSettingProperty.ContainsKey("SystemTray"))
             {
-                m_MainWindow.m_IsSystemTrayShow = m_AppSettingProperty["SystemTray"].Equals("1") ? true : false;
+                m_MainWindow.m_IsSystemTrayShow = m_AppSettingProperty["SystemTray"].Equals("1");
             }
 
             // The window is shown and the tray icon set only when a matching device exists and the
@@ -451,7 +450,7 @@ namespace APO_CPL
                     ShowDefaultFrameContent();
                     if (m_AppSettingProperty.ContainsKey("UITransparent"))
                     {
-                        ((MainWindow)GlobalClass.MainWindow).m_UI.Opacity = Convert.ToDouble(m_AppSettingProperty["UITransparent"],
+                        GlobalClass.MainWindow.m_UI.Opacity = Convert.ToDouble(m_AppSettingProperty["UITransparent"],
                             GlobalClass.NumberFormatBy_enUS.NumberFormat);
                     }
                 }
@@ -545,7 +544,7 @@ namespace APO_CPL
             if (m_FirstLoadProfile == true)
             {
                 LoadProfileValue(
-                    (String)System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\Profile.xml",
+                    System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\Profile.xml",
                     null);
                 m_FirstLoadProfile = false;
             }
@@ -784,7 +783,7 @@ namespace APO_CPL
 
             try
             {
-                AppSettings.Load(@Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\AppSetting.xml");
+                AppSettings.Load(Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\AppSetting.xml");
                 AppSetingRoot = AppSettings.GetElementsByTagName("AppSetting");
             }
             catch (Exception)
@@ -901,8 +900,7 @@ namespace APO_CPL
             // and EndpointList ends up empty.
             if (GlobalClass.ValidDeviceList.Count == 0)
             { // Do something when no valid device is detected.
-                String EmptyStr = "";
-                GlobalClass.CurrentDeviceId = EmptyStr;
+                GlobalClass.CurrentDeviceId = "";
             }
             else // Do something when one or more valid devices are detected.
             {
@@ -1115,7 +1113,7 @@ namespace APO_CPL
             ResDic = (ResourceDictionary)ISkinUIElement.LoadUIFromXAML(FileSkin[0].FullName);
             if (ResDic != null)
             {
-                this.Resources.MergedDictionaries.Add((ResourceDictionary)ResDic);
+                this.Resources.MergedDictionaries.Add(ResDic);
                 ResDic = null;
             }
 
@@ -1128,7 +1126,7 @@ namespace APO_CPL
                 ResDic = (ResourceDictionary)ISkinUIElement.LoadUIFromXAML(FileSkin[i].FullName);
                 if (ResDic != null)
                 {
-                    this.Resources.MergedDictionaries.Add((ResourceDictionary)ResDic);
+                    this.Resources.MergedDictionaries.Add(ResDic);
                     ResDic = null;
                 }
             } //end for
@@ -1143,7 +1141,7 @@ namespace APO_CPL
             }
             if (ResDic != null)
             {
-                System.Windows.Application.Current.Resources.MergedDictionaries.Add((ResourceDictionary)ResDic);
+                System.Windows.Application.Current.Resources.MergedDictionaries.Add(ResDic);
             }
             ResDic = null;
             return 0;
@@ -1151,12 +1149,12 @@ namespace APO_CPL
 
         private void LoadUI()
         {
-            Grid JackMenu = (Grid)((MainWindow)GlobalClass.MainWindow).m_UI.FindName("JackMenu");
-            Grid FrameContent = (Grid)((MainWindow)GlobalClass.MainWindow).m_UI.FindName("FrameContent");
-            Grid PJackPopupMenuContent = (Grid)((MainWindow)GlobalClass.MainWindow).m_UI.FindName("PJackPopupMenuContent");
+            Grid JackMenu = (Grid)GlobalClass.MainWindow.m_UI.FindName("JackMenu");
+            Grid FrameContent = (Grid)GlobalClass.MainWindow.m_UI.FindName("FrameContent");
+            Grid PJackPopupMenuContent = (Grid)GlobalClass.MainWindow.m_UI.FindName("PJackPopupMenuContent");
             // The maximum row count is a double from the skin resources, so the modulo tests and
             // the casts below work on that double.
-            double JackPopupMenuMaximumRows = (double)((MainWindow)GlobalClass.MainWindow).m_UI.Resources["JackPopupMenuMaximumRows"];
+            double JackPopupMenuMaximumRows = (double)GlobalClass.MainWindow.m_UI.Resources["JackPopupMenuMaximumRows"];
             Grid tmpGrid = null;
             RowDefinition tmpRow = null;
             ColumnDefinition tmpColumn = null;
@@ -1240,7 +1238,7 @@ namespace APO_CPL
                         // the maximum, rounded down. With a maximum of 3, count 4 lands in row 1,
                         // column 1.
                         Grid.SetRow(APOInterface.m_TitleBtn, count % (int)JackPopupMenuMaximumRows);
-                        Grid.SetColumn(APOInterface.m_TitleBtn, (int)Math.Floor(((double)count / (double)JackPopupMenuMaximumRows)));
+                        Grid.SetColumn(APOInterface.m_TitleBtn, (int)Math.Floor((double)count / JackPopupMenuMaximumRows));
 
                         // Every page starts hidden here. Only the selected page is made visible
                         // afterwards, in ShowDefaultFrameContent.
@@ -1253,7 +1251,7 @@ namespace APO_CPL
                         {
                             tmpGrid.Children.Remove(APOInterface.m_UI);
                         }
-                        FrameContent.Children.Add((UIElement)APOInterface.m_UI);
+                        FrameContent.Children.Add(APOInterface.m_UI);
                         count++;
                     }
                 }
@@ -1293,7 +1291,7 @@ namespace APO_CPL
              * why we have to use dispatcher to invoking a delegate that is running on main thead.
              */
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
-                GlobalClass.UIUpdate, (object)(ComponentType), (object)(EventId));
+                GlobalClass.UIUpdate, ComponentType, EventId);
 
         }
         /*
@@ -1446,7 +1444,6 @@ namespace APO_CPL
                 if (((IEndpointInterface)GlobalClass.EndpointList[0]).m_IsValidDriver)
                 {
                     m_MainWindow.GetUIValue(null,null);
-                    DialogAppSetting DlgAppSetting = (DialogAppSetting)GlobalClass.DialogAppSetting;
                     m_MainWindow.ShowSystemTray(m_MainWindow.m_IsSystemTrayShow);
 
                     m_PanelStatus.GetUIValue(null, null);
@@ -1457,7 +1454,7 @@ namespace APO_CPL
 
                     if (m_AppSettingProperty.ContainsKey("UITransparent"))
                     {
-                        ((MainWindow)GlobalClass.MainWindow).m_UI.Opacity = Convert.ToDouble(m_AppSettingProperty["UITransparent"],
+                        GlobalClass.MainWindow.m_UI.Opacity = Convert.ToDouble(m_AppSettingProperty["UITransparent"],
                             GlobalClass.NumberFormatBy_enUS.NumberFormat);
                     }
                     m_DlgWnd.m_UI.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
@@ -1590,7 +1587,7 @@ namespace APO_CPL
                 ProfileObj.XmlResolver = null;
                 try
                 {
-                    ProfileObj.Load(@ProfilePath);
+                    ProfileObj.Load(ProfilePath);
                 }
                 catch (Exception)
                 {
@@ -1785,8 +1782,7 @@ namespace APO_CPL
                     NotifyRoutine(0, 0, 0, 0);
                     break;
                 case 0x403:          /* osDirectShowNotifyProc */
-                    ConfLibary.ConfLibary conflib = (ConfLibary.ConfLibary)GlobalClass.ConfLib;
-                    conflib.m_osDirectShowNotifyProc();
+                    ((ConfLibary.ConfLibary)GlobalClass.ConfLib).m_osDirectShowNotifyProc();
                     break;
             }
             // The winmm device-change message id is registered at run time, so it cannot be a case
@@ -1928,12 +1924,12 @@ namespace APO_CPL
 
             // The saved profiles in the shared folder are rewritten the same way. This throws if
             // the folder does not exist.
-            activeprofilepath = (String)Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\Profile";
+            activeprofilepath = Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\Profile";
             BuddyProfile = new DirectoryInfo(activeprofilepath);
             ActiveProfile = BuddyProfile.GetFiles();
             for (int i = 0; i < ActiveProfile.Length; i++)
             {
-                activeprofilepath = (String)Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\Profile\\" + ActiveProfile[i].Name;
+                activeprofilepath = Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\Profile\\" + ActiveProfile[i].Name;
                 StreamReader srr = File.OpenText(activeprofilepath);
                 String strr = srr.ReadToEnd();
                 srr.Close();

@@ -331,7 +331,7 @@ namespace APO_CPL
             float fGainUnit;    // Store the distance between a two uvSteps point
 
             // calculate the linear value of the fDecibel value
-            fLinearValue = (float)(Math.Pow((float)10.0, Decibel / 20.0));
+            fLinearValue = (float)Math.Pow(10.0, Decibel / 20.0);
 
             fGainUnit = (MaxGain - MinGain) / 100;
 
@@ -354,7 +354,7 @@ namespace APO_CPL
             fGainUnit = (MaxGain - MinGain) / 100;
 
             // Get the db value and store it in the current volume param
-            return 20.0f * (float)Math.Log10((double)(MinGain + fGainUnit * Scalar));
+            return 20.0f * (float)Math.Log10(MinGain + fGainUnit * Scalar);
         }
 
         /// <summary>

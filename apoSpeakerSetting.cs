@@ -416,7 +416,7 @@ namespace APO_CPL
             // removed from the list.
             m_ChannelMask = Convert.ToUInt32(rBtn.Tag, GlobalClass.NumberFormatBy_enUS.NumberFormat);
             m_PlayTestSoundOrder.Clear();
-            m_PlayTestSoundOrder.Add((uint)m_ChannelMask);
+            m_PlayTestSoundOrder.Add(m_ChannelMask);
             m_IsStartPlaying = true;
             GetUIValue(null, null);
         }

@@ -1354,7 +1354,7 @@ namespace APO_CPL
                 return;
             }
 
-            if ((EventId & 256u) != 0)
+            if ((EventId & GlobalClass.CB_EVENT_DEVICE_FORMAT) != 0)
             {
                 for (int i = 0; i < GlobalClass.EndpointList.Count; i++)
                 {
@@ -1372,11 +1372,11 @@ namespace APO_CPL
                 }
             }
 
-            // This step runs only when EventId is exactly 64, which WndProc sends for the winmm
-            // device-change message. Both default indexes are reset to -1 and then searched again
-            // among the current device's entries, so -1 afterwards means no default was found for
-            // that data flow.
-            if (EventId == 64u)
+            // This step runs only when EventId is exactly CB_EVENT_DEFAULT_DEVICE, which WndProc
+            // sends for the winmm device-change message. Both default indexes are reset to -1 and
+            // then searched again among the current device's entries, so -1 afterwards means no
+            // default was found for that data flow.
+            if (EventId == GlobalClass.CB_EVENT_DEFAULT_DEVICE)
             {
                 GlobalClass.DefaultRenderDevIndex = -1;
                 GlobalClass.DefaultCaptureDevIndex = -1;
@@ -1723,10 +1723,10 @@ namespace APO_CPL
                                         lParam,
                                         typeof(DEV_BROADCAST_DEVICEINTERFACE));
                                     // Only arrivals of the KSAudioGUID interface class trigger a
-                                    // reload, with event 1.
+                                    // reload, with CB_EVENT_DEVICE_ACTIVE.
                                     if (devInterface.dbch_classguid.Equals(KSAudioGUID) == false)
                                         break;
-                                    NotifyRoutine(0, 0, 0, 1);
+                                    NotifyRoutine(0, 0, 0, GlobalClass.CB_EVENT_DEVICE_ACTIVE);
                                     break;
                                 }
 
@@ -1744,7 +1744,7 @@ namespace APO_CPL
                                 {
                                     break;
                                 }
-                                NotifyRoutine(0, 0, 0, 2);
+                                NotifyRoutine(0, 0, 0, GlobalClass.CB_EVENT_DEVICE_DISABLED);
                                 try
                                 {
                                     // The backup after removal may fail, because the endpoints are
@@ -1775,11 +1775,11 @@ namespace APO_CPL
                     break;
 
                 case 0x3D0:   /* onAudioSessionAdd */
-                    NotifyRoutine(0, 0, 0, 0);
+                    NotifyRoutine(0, 0, 0, GlobalClass.CB_EVENT_DEFAULT);
 
                     break;
                 case 0x3D1:  /* onAudioSessionRemove */
-                    NotifyRoutine(0, 0, 0, 0);
+                    NotifyRoutine(0, 0, 0, GlobalClass.CB_EVENT_DEFAULT);
                     break;
                 case 0x403:          /* osDirectShowNotifyProc */
                     ((ConfLibary.ConfLibary)GlobalClass.ConfLib).m_osDirectShowNotifyProc();
@@ -1789,7 +1789,7 @@ namespace APO_CPL
             // label and is checked after the switch.
             if (m_WIMM_DEVICECHANGE == msg)
             {
-                NotifyRoutine(0, 0, 0, 64);
+                NotifyRoutine(0, 0, 0, GlobalClass.CB_EVENT_DEFAULT_DEVICE);
             }
 
             return (IntPtr.Zero);

@@ -33,7 +33,7 @@ namespace APO_CPL
         private ISkinUIElement m_PanelPeakMeter = null;
         private ISkinUIElement m_PanelStatus = null;
         private ISkinUIElement m_PanelProfile = null;
-        private ISkinUIElement m_DlgWlCMsg = null;
+        private ISkinUIElement m_DlgWelcomeMsg = null;
         private pRegCallbackRoutine pRegCallback = null;
 
         private bool m_FlagShowWindow = true;
@@ -56,7 +56,7 @@ namespace APO_CPL
         };
 
         private bool m_FirstLoadProfile = true;
-        private uint m_WIMM_DEVICECHANGE = ConfLibary.ConfLibary.RegisterWindowMessage("winmm_devicechange");
+        private uint m_WINMM_DEVICECHANGE = ConfLibary.ConfLibary.RegisterWindowMessage("winmm_devicechange");
         private bool m_IsQuit = false;
         private bool m_IsClearProfile = false;
         private bool m_IsStartupDetectDeviceExist = true;
@@ -169,7 +169,7 @@ namespace APO_CPL
         }
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            Process m_CurrentProcess = Process.GetCurrentProcess();
+            Process CurrentProcess = Process.GetCurrentProcess();
             if (e.Args.Length > 0)
             {
                 for (int i = 0; i < e.Args.Length; i++)
@@ -211,24 +211,24 @@ namespace APO_CPL
                 }
             }
 
-            Process[] m_ArrProcess = Process.GetProcesses();
-            for (int i = 0; i < m_ArrProcess.Length; i++)
+            Process[] ArrProcess = Process.GetProcesses();
+            for (int i = 0; i < ArrProcess.Length; i++)
             {
-                ProcessModule m_MainModule;
+                ProcessModule MainModule;
                 try
                 {
-                    m_MainModule = m_ArrProcess[i].MainModule;
+                    MainModule = ArrProcess[i].MainModule;
                     // Other instances are found by the original file name in the version resource,
                     // so a renamed copy is still counted. Processes whose main module cannot be
                     // read throw, and the catch skips them.
-                    if (m_MainModule.FileVersionInfo.OriginalFilename.Equals("Storm Sirus.exe") && m_ArrProcess[i].Id != m_CurrentProcess.Id)
+                    if (MainModule.FileVersionInfo.OriginalFilename.Equals("Storm Sirus.exe") && ArrProcess[i].Id != CurrentProcess.Id)
                     {
                         m_AppInstanceCount++;
                         // Only the first thread's windows are enumerated. The hidden HwndSource
                         // that receives these messages is created on the UI thread in the App
                         // constructor.
                         ConfLibary.ConfLibary.EnumThreadWindows(
-                            (uint)m_ArrProcess[i].Threads[0].Id,
+                            (uint)ArrProcess[i].Threads[0].Id,
                             new ConfLibary.ConfLibary.EnumWindowsProc(this.EnumWindowsProc), (IntPtr)(0));
                     }
                 }
@@ -295,7 +295,7 @@ namespace APO_CPL
             GlobalClass.LoadUIStyle = new pLoadUIStyle(LoadUIStyle);
             GlobalClass.LoadDevice = new pLoadDevice(LoadDevice);
             GlobalClass.LoadMainPanel = new pLoadMainPanel(LoadMainPanel);
-            GlobalClass.RemoveAllUIComponentFromVistualTree = new pRemoveAllUIComponentFromVistualTree(RemoveAllUIComponentFromVistualTree);
+            GlobalClass.RemoveAllUIComponentFromVisualTree = new pRemoveAllUIComponentFromVisualTree(RemoveAllUIComponentFromVisualTree);
             GlobalClass.LoadUI = new pLoadUI(LoadUI);
             GlobalClass.LoadEndpointButton = new pLoadEndpointButton(LoadEndpointButton);
             GlobalClass.ChangeSelectDevice = new pChangeSelectDevice(ChangeSelectDevice);
@@ -325,11 +325,11 @@ namespace APO_CPL
                 GlobalClass.SkinName = "FaceLift";
             }
             GlobalClass.SkinPath = GlobalClass.SkinBasePath + "\\" + GlobalClass.SkinName + "\\";
-            DirectoryInfo DirIsExit = null;
-            DirIsExit = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.SkinPath);
+            DirectoryInfo DirIsExist = null;
+            DirIsExist = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.SkinPath);
             // This is a second check on the full path. Even a valid-looking name falls back to
             // FaceLift if its folder is missing.
-            if (!DirIsExit.Exists)
+            if (!DirIsExist.Exists)
             {
                 GlobalClass.SkinName = "FaceLift";
                 GlobalClass.SkinPath = GlobalClass.SkinBasePath + "\\" + GlobalClass.SkinName + "\\";
@@ -353,9 +353,9 @@ namespace APO_CPL
                 GlobalClass.Language = CultureInfo.CurrentCulture.Name;
             }
             GlobalClass.LanguagePath = GlobalClass.LanguageBasePath + "\\" + GlobalClass.Language + "\\";
-            DirIsExit = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.LanguagePath);
-            if (!DirIsExit.Exists ||
-                !DirIsExit.Parent.FullName.Equals(new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.LanguageBasePath).FullName))
+            DirIsExist = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.LanguagePath);
+            if (!DirIsExist.Exists ||
+                !DirIsExist.Parent.FullName.Equals(new DirectoryInfo(Directory.GetCurrentDirectory() + "\\" + GlobalClass.LanguageBasePath).FullName))
             {
                 GlobalClass.Language = "en-US";
                 GlobalClass.LanguagePath = GlobalClass.LanguageBasePath + "\\" + GlobalClass.Language + "\\";
@@ -574,7 +574,7 @@ namespace APO_CPL
         /// A window must have been shown once before its visual tree can be taken apart and closed.
         /// The zero size, no activation and immediate hide keep this from being seen.
         /// </summary>
-        private void SilcentLoadWindow(Window Wnd)
+        private void SilentLoadWindow(Window Wnd)
         {
             Wnd.ShowInTaskbar = false;
             Wnd.ShowActivated = false;
@@ -583,14 +583,14 @@ namespace APO_CPL
             Wnd.Show();
             Wnd.Hide();
         }
-        private void RemoveAllUIComponentFromVistualTree()
+        private void RemoveAllUIComponentFromVisualTree()
         {
             //Close DlgInfo
             m_DlgWnd.m_CanClose = true;
             if (m_DlgWnd.m_UI != null)
             {
-                SilcentLoadWindow((Window)GlobalClass.DialogWindow.m_UI);
-                SilcentLoadWindow(((DialogInfo)m_DlgWnd).m_DetailWindow);
+                SilentLoadWindow((Window)GlobalClass.DialogWindow.m_UI);
+                SilentLoadWindow(((DialogInfo)m_DlgWnd).m_DetailWindow);
                 ISkinUIElement.RemoveFromVisualTree(m_DlgWnd.m_UI);
                 ISkinUIElement.RemoveFromVisualTree(((DialogInfo)m_DlgWnd).m_DetailWindow);
                 ((Window)m_DlgWnd.m_UI).Close();
@@ -603,7 +603,7 @@ namespace APO_CPL
             DlgMsgBox.m_CanClose = true;
             if (DlgMsgBox.m_UI != null)
             {
-                SilcentLoadWindow((Window)DlgMsgBox.m_UI);
+                SilentLoadWindow((Window)DlgMsgBox.m_UI);
                 ISkinUIElement.RemoveFromVisualTree(DlgMsgBox.m_UI);
                 ((Window)DlgMsgBox.m_UI).Close();
             }
@@ -613,8 +613,8 @@ namespace APO_CPL
             m_PanelProfile.m_CanClose = true;
             if (m_PanelProfile.m_UI != null)
             {
-                SilcentLoadWindow(((PanelProfile)m_PanelProfile).m_NewProfileWindow);
-                SilcentLoadWindow(((PanelProfile)m_PanelProfile).m_DeleteProfileWindow);
+                SilentLoadWindow(((PanelProfile)m_PanelProfile).m_NewProfileWindow);
+                SilentLoadWindow(((PanelProfile)m_PanelProfile).m_DeleteProfileWindow);
                 ISkinUIElement.RemoveFromVisualTree(((PanelProfile)m_PanelProfile).m_NewProfileWindow);
                 ISkinUIElement.RemoveFromVisualTree(((PanelProfile)m_PanelProfile).m_DeleteProfileWindow);
                 ((PanelProfile)m_PanelProfile).m_NewProfileWindow.Close();
@@ -626,21 +626,21 @@ namespace APO_CPL
             m_DlgAppSetting.m_CanClose = true;
             if (m_DlgAppSetting.m_UI != null)
             {
-                SilcentLoadWindow((Window)m_DlgAppSetting.m_UI);
+                SilentLoadWindow((Window)m_DlgAppSetting.m_UI);
                 ISkinUIElement.RemoveFromVisualTree(m_DlgAppSetting.m_UI);
                 ((Window)m_DlgAppSetting.m_UI).Close();
             }
             m_DlgAppSetting.m_CanClose = false;
 
             //Close DlgWelcomeMsg
-            m_DlgWlCMsg.m_CanClose = true;
-            if (m_DlgWlCMsg.m_UI != null)
+            m_DlgWelcomeMsg.m_CanClose = true;
+            if (m_DlgWelcomeMsg.m_UI != null)
             {
-                SilcentLoadWindow((Window)m_DlgWlCMsg.m_UI);
-                ISkinUIElement.RemoveFromVisualTree(m_DlgWlCMsg.m_UI);
-                ((Window)m_DlgWlCMsg.m_UI).Close();
+                SilentLoadWindow((Window)m_DlgWelcomeMsg.m_UI);
+                ISkinUIElement.RemoveFromVisualTree(m_DlgWelcomeMsg.m_UI);
+                ((Window)m_DlgWelcomeMsg.m_UI).Close();
             }
-            m_DlgWlCMsg.m_CanClose = false;
+            m_DlgWelcomeMsg.m_CanClose = false;
 
             //Close MainWindow
             m_MainWindow.m_CanClose = true;
@@ -653,7 +653,7 @@ namespace APO_CPL
                 // The visibility is stored before the window is torn down, so that it can be
                 // restored after the skin has been rebuilt.
                 m_MainWindow.m_IsWindowShow = (m_MainWindow.m_UI.Visibility == Visibility.Visible);
-                SilcentLoadWindow((Window)m_MainWindow.m_UI);
+                SilentLoadWindow((Window)m_MainWindow.m_UI);
                 ISkinUIElement.RemoveFromVisualTree(m_MainWindow.m_UI);
                 ((Window)m_MainWindow.m_UI).Close();
             }
@@ -752,12 +752,12 @@ namespace APO_CPL
             }
             m_PanelProfile.MakeUp();
 
-            if (m_DlgWlCMsg == null)
+            if (m_DlgWelcomeMsg == null)
             {
-                m_DlgWlCMsg = new DialogWelcomeMsg();
-                GlobalClass.DialogWelcomeMsg = m_DlgWlCMsg;
+                m_DlgWelcomeMsg = new DialogWelcomeMsg();
+                GlobalClass.DialogWelcomeMsg = m_DlgWelcomeMsg;
             }
-            m_DlgWlCMsg.MakeUp();
+            m_DlgWelcomeMsg.MakeUp();
 
             if (m_DlgAppSetting == null)
             {
@@ -778,13 +778,13 @@ namespace APO_CPL
             // With a null resolver, no external entity or DTD referenced by the settings file is
             // fetched.
             AppSettings.XmlResolver = null;
-            XmlNodeList AppSetingRoot = null;
+            XmlNodeList AppSettingRoot = null;
 
 
             try
             {
                 AppSettings.Load(Environment.GetEnvironmentVariable("ALLUSERSPROFILE") + "\\FaceLift\\AppSetting.xml");
-                AppSetingRoot = AppSettings.GetElementsByTagName("AppSetting");
+                AppSettingRoot = AppSettings.GetElementsByTagName("AppSetting");
             }
             catch (Exception)
             {
@@ -795,18 +795,18 @@ namespace APO_CPL
 
             // Every element under the first AppSetting element must carry UIName and Value. A
             // repeated UIName keeps the last value; a file without AppSetting gives the defaults.
-            if (AppSetingRoot.Count == 0)
+            if (AppSettingRoot.Count == 0)
             {
                 return;
             }
-            for (int i = 0; i < AppSetingRoot[0].ChildNodes.Count; i++)
+            for (int i = 0; i < AppSettingRoot[0].ChildNodes.Count; i++)
             {
-                if (AppSetingRoot[0].ChildNodes[i].NodeType != XmlNodeType.Element)
+                if (AppSettingRoot[0].ChildNodes[i].NodeType != XmlNodeType.Element)
                 {
                     continue;
                 }
-                String ValueFromXml = AppSetingRoot[0].ChildNodes[i].Attributes.GetNamedItem("Value").Value;
-                String XmlName = AppSetingRoot[0].ChildNodes[i].Attributes.GetNamedItem("UIName").Value;
+                String ValueFromXml = AppSettingRoot[0].ChildNodes[i].Attributes.GetNamedItem("Value").Value;
+                String XmlName = AppSettingRoot[0].ChildNodes[i].Attributes.GetNamedItem("UIName").Value;
                 m_AppSettingProperty[XmlName] = ValueFromXml;
             }
         }
@@ -882,7 +882,7 @@ namespace APO_CPL
         public void UpdateEndpointInterface()
         {
             IEndpointInterface EPintf;
-            IAPOInterface APIintf;
+            IAPOInterface APOintf;
             DEVICEINFO tmpdi;
             object tmpValue = null;
 
@@ -891,7 +891,7 @@ namespace APO_CPL
             GlobalClass.CurrentSpdifOutDevInfo = new DEVICEINFO();
             GlobalClass.CurrentHeadPhoneDevInfo = new DEVICEINFO();
             GlobalClass.CurrentMicInDevInfo = new DEVICEINFO();
-            GlobalClass.CurrentLinInDevInfo = new DEVICEINFO();
+            GlobalClass.CurrentLineInDevInfo = new DEVICEINFO();
             GlobalClass.CurrentSpdifInDevInfo = new DEVICEINFO();
             GlobalClass.DefaultRenderDevIndex = -1;
             GlobalClass.DefaultCaptureDevIndex = -1;
@@ -950,7 +950,7 @@ namespace APO_CPL
                     }
                     if (tmpdi.JackType == FormFactor.Line && tmpdi.DataFlow == EDataFlow.eCapture)
                     {
-                        GlobalClass.CurrentLinInDevInfo = tmpdi;
+                        GlobalClass.CurrentLineInDevInfo = tmpdi;
                     }
                     if (tmpdi.JackType == FormFactor.SPDIF && tmpdi.DataFlow == EDataFlow.eCapture)
                     {
@@ -1045,11 +1045,11 @@ namespace APO_CPL
                 }
                 for (int k = (EPintf.m_APOEffects.Count - 1); k > -1; k--)
                 {
-                    APIintf = (IAPOInterface)EPintf.m_APOEffects[k];
-                    ISkinUIElement.RemoveFromVisualTree(APIintf.m_UI);
-                    ISkinUIElement.RemoveFromVisualTree((FrameworkElement)APIintf.m_UI.Resources["TitleBtn"]);
+                    APOintf = (IAPOInterface)EPintf.m_APOEffects[k];
+                    ISkinUIElement.RemoveFromVisualTree(APOintf.m_UI);
+                    ISkinUIElement.RemoveFromVisualTree((FrameworkElement)APOintf.m_UI.Resources["TitleBtn"]);
                     EPintf.m_APOEffects.RemoveAt(k);
-                    APIintf = null;
+                    APOintf = null;
                 }
                 unusedEndpoints.RemoveAt(j);
             }
@@ -1474,7 +1474,7 @@ namespace APO_CPL
                 ((Window)m_DlgAppSetting.m_UI).Hide();
                 ((Window)m_DlgWnd.m_UI).Hide();
                 ((DialogInfo)m_DlgWnd).m_DetailWindow.Hide();
-                ((Window)m_DlgWlCMsg.m_UI).Hide();
+                ((Window)m_DlgWelcomeMsg.m_UI).Hide();
                 m_MainWindow.m_LaunchMenu.IsOpen = false;
                 m_MainWindow.m_PWindowMasterVol.IsOpen = false;
             }
@@ -1787,7 +1787,7 @@ namespace APO_CPL
             }
             // The winmm device-change message id is registered at run time, so it cannot be a case
             // label and is checked after the switch.
-            if (m_WIMM_DEVICECHANGE == msg)
+            if (m_WINMM_DEVICECHANGE == msg)
             {
                 NotifyRoutine(0, 0, 0, GlobalClass.CB_EVENT_DEFAULT_DEVICE);
             }

@@ -38,7 +38,7 @@ namespace APO_CPL
         public static DEVICEINFO CurrentSpdifOutDevInfo = new DEVICEINFO();
         public static DEVICEINFO CurrentHeadPhoneDevInfo = new DEVICEINFO();
         public static DEVICEINFO CurrentMicInDevInfo = new DEVICEINFO();
-        public static DEVICEINFO CurrentLinInDevInfo = new DEVICEINFO();
+        public static DEVICEINFO CurrentLineInDevInfo = new DEVICEINFO();
         public static DEVICEINFO CurrentSpdifInDevInfo = new DEVICEINFO();
 
         //
@@ -171,7 +171,7 @@ namespace APO_CPL
         public static pLoadUIStyle LoadUIStyle = null;
         public static pLoadDevice LoadDevice = null;
         public static pLoadMainPanel LoadMainPanel = null;
-        public static pRemoveAllUIComponentFromVistualTree RemoveAllUIComponentFromVistualTree = null;
+        public static pRemoveAllUIComponentFromVisualTree RemoveAllUIComponentFromVisualTree = null;
         public static pLoadEndpointButton LoadEndpointButton = null;
         public static pChangeSelectDevice ChangeSelectDevice = null;
 
@@ -424,7 +424,7 @@ namespace APO_CPL
     public delegate int pLoadUIStyle();
     public delegate int pLoadDevice();
     public delegate void pLoadMainPanel();
-    public delegate void pRemoveAllUIComponentFromVistualTree();
+    public delegate void pRemoveAllUIComponentFromVisualTree();
     public delegate void pLoadEndpointButton();
     public delegate void pChangeSelectDevice();
     public delegate void pShowWelcomeDialog();

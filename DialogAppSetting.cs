@@ -158,7 +158,7 @@ namespace APO_CPL
                 bool? disableWelcomeMsg = m_BtnDisableWelcomeMsg.IsChecked;
                 double opacity = main.m_UI.Opacity;
 
-                GlobalClass.RemoveAllUIComponentFromVistualTree();
+                GlobalClass.RemoveAllUIComponentFromVisualTree();
                 GlobalClass.LoadUIStyle();
                 GlobalClass.LoadMainPanel();
                 foreach (IEndpointInterface endpoint in GlobalClass.EndpointList)

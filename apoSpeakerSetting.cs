@@ -34,7 +34,7 @@ namespace APO_CPL
         private Border m_SpeakerTestView;
         private Border m_HeadphoneTestView;
         private bool m_IsPlaying = false;
-        private bool m_IsStoping = false;
+        private bool m_IsStopping = false;
         private bool m_IsStartPlaying = false;
         private uint m_ChannelMask;
         private string m_WaveFileName;
@@ -183,12 +183,12 @@ namespace APO_CPL
                 GlobalClass.ConfLib.CloseTestSound();
             }
 
-            // PlayTestSound sets m_IsStoping when it stops a running sound. The next GetUIValue
+            // PlayTestSound sets m_IsStopping when it stops a running sound. The next GetUIValue
             // call only clears the flag and returns, so stopping a sound does not also advance the
             // sequence or reset the speaker buttons.
-            if (m_IsStoping == true)
+            if (m_IsStopping == true)
             {
-                m_IsStoping = false;
+                m_IsStopping = false;
                 return;
             }
             else if ((m_PlayTestSoundOrder.Count != 0 && Convert.ToInt32(arg1, GlobalClass.NumberFormatBy_enUS.NumberFormat) == (int)EControlType.Channel) || m_IsStartPlaying)
@@ -428,7 +428,7 @@ namespace APO_CPL
             if (m_IsPlaying)
             {
                 GlobalClass.ConfLib.StopTestSound();                
-                m_IsStoping = true;
+                m_IsStopping = true;
             }
             // Playback is queued on the dispatcher instead of run inline. StopTestSound and the
             // current click handler can then finish before the new sound starts. m_WaveFileName

@@ -531,10 +531,10 @@ namespace APO_CPL
             if (PageInterface != null)
             {
                 PageInterface.m_UI.Visibility = Visibility.Visible;
-                // The -1 arguments ask for a full refresh of the page's values rather than a
-                // response to one event.
-                PageInterface.GetUIValue(null, -1);
-                PageInterface.EffectSync(0, -1);
+                // CB_EVENT_UPDATE_BY_USER_CLICK asks for a full refresh of the page's values rather
+                // than a response to one event.
+                PageInterface.GetUIValue(null, GlobalClass.CB_EVENT_UPDATE_BY_USER_CLICK);
+                PageInterface.EffectSync(0, GlobalClass.CB_EVENT_UPDATE_BY_USER_CLICK);
                 b = (Button)((Panel)PageInterface.EndpointObject.m_JackButton).Children[0];
                 b.MinWidth = 1;
             }
@@ -743,7 +743,7 @@ namespace APO_CPL
                 GlobalClass.StatusPanel = m_PanelStatus;
             }
             m_PanelStatus.MakeUp();
-            m_PanelStatus.GetUIValue(null, -2);
+            m_PanelStatus.GetUIValue(null, GlobalClass.CB_EVENT_FIRST_LOAD);
 
             if (m_PanelProfile == null)
             {
@@ -768,8 +768,9 @@ namespace APO_CPL
             m_DlgAppSetting.MakeUp();
             m_MainWindow.MakeUp();
             LoadEndpointButton();
-            // Refreshing with -2 reads every value into the main window after it is rebuilt.
-            m_MainWindow.GetUIValue(null, -2);
+            // Refreshing with CB_EVENT_FIRST_LOAD reads every value into the main window after it
+            // is rebuilt.
+            m_MainWindow.GetUIValue(null, GlobalClass.CB_EVENT_FIRST_LOAD);
         }
 
         private void LoadAppSetting()
@@ -957,7 +958,7 @@ namespace APO_CPL
                         GlobalClass.CurrentSpdifInDevInfo = tmpdi;
                     }
 
-                    GlobalClass.GetPropertyValue(tmpdi, "DefaultDeviceControl", new object[] { 1 },
+                    GlobalClass.GetPropertyValue(tmpdi, "DefaultDeviceControl", new object[] { (int)ERole.eMultimedia },
                                                  ref tmpValue, typeof(int), 0, false);
 
                     // A value of 1 marks this endpoint as the default. The stored index points
@@ -1390,7 +1391,7 @@ namespace APO_CPL
                         tmpDevInfo.DeviceId.Equals(GlobalClass.CurrentDeviceId))
                     {
                         GlobalClass.GetPropertyValue(tmpDevInfo, "DefaultDeviceControl", new
-                            object[] { 1 }, ref value, typeof(int), 0, false);
+                            object[] { (int)ERole.eMultimedia }, ref value, typeof(int), 0, false);
                         if ((int)value == 1)
                         {
                             GlobalClass.DefaultRenderDevIndex = i;
@@ -1405,7 +1406,7 @@ namespace APO_CPL
                         tmpDevInfo.DeviceId.Equals(GlobalClass.CurrentDeviceId))
                     {
                         GlobalClass.GetPropertyValue(tmpDevInfo, "DefaultDeviceControl", new
-                            object[] { 1 }, ref value, typeof(int), 0, false);
+                            object[] { (int)ERole.eMultimedia }, ref value, typeof(int), 0, false);
                         if ((int)value == 1)
                         {
                             GlobalClass.DefaultCaptureDevIndex = i;
@@ -1633,15 +1634,15 @@ namespace APO_CPL
                     }
                 }
             }
-            // After loading, every page is synced with -2 so that the driver and the UI show the
-            // new values.
+            // After loading, every page is synced with CB_EVENT_FIRST_LOAD so that the driver and
+            // the UI show the new values.
             for (int i = 0; i < GlobalClass.EndpointList.Count; i++)
             { /* Endpoint */
                 tmpEpIntf = (IEndpointInterface)GlobalClass.EndpointList[i];
                 for (int j = 0; j < tmpEpIntf.m_APOEffects.Count; j++)
                 { /* APO */
                     tmpApoIntf = (IAPOInterface)tmpEpIntf.m_APOEffects[j];
-                    tmpApoIntf.EffectSync(0, -2);
+                    tmpApoIntf.EffectSync(0, GlobalClass.CB_EVENT_FIRST_LOAD);
                 }
             }
             return 0;

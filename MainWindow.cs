@@ -176,7 +176,7 @@ namespace APO_CPL
         }
 
         /// <summary>
-        /// Makes the jack's endpoint the default device (role 1); the mark moves when the device reports it.
+        /// Makes the jack's endpoint the default device (role eMultimedia); the mark moves when the device reports it.
         /// </summary>
         public void JackDefaultDeviceButtons_Click(object sender, RoutedEventArgs e)
         {
@@ -185,7 +185,7 @@ namespace APO_CPL
             {
                 if (endpoint.m_JackButton == jack)
                 {
-                    GlobalClass.SetPropertyValue(endpoint.DevInfo, "DefaultDeviceControl", 1, new Object[] { 1 });
+                    GlobalClass.SetPropertyValue(endpoint.DevInfo, "DefaultDeviceControl", 1, new Object[] { (int)ERole.eMultimedia });
                 }
             }
         }

@@ -23,7 +23,7 @@ namespace APO_CPL
             {
                 foreach (IAPOInterface page in endpoint.m_APOEffects)
                 {
-                    page.EffectSync(0, -1);
+                    page.EffectSync(0, GlobalClass.CB_EVENT_UPDATE_BY_USER_CLICK);
                 }
             }
         }
